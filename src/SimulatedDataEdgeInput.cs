@@ -26,6 +26,16 @@ namespace StreamInsight.Samples.InputAdapters.DataSimulator
         // EdgeEvent specific members
         private EdgeType _edgeType = EdgeType.Start;
 
+        // Holders for the start time and paired payload. This is a really
+        // hackey way of assuring that the same payload is passed with each
+        // Start and End event. If you have a better way to tie events and
+        // their pairs, say... by providing a unique ID, then the need for
+        // this goes away.
+        private DateTimeOffset _startTime = new DateTimeOffset();
+        // This keeps the payload of the last Start edge, so the matching End edge carries the
+        // same object, also when the End is only enqueued after a Resume.
+        private TPayload _payloadObject = default(TPayload);
+
         public SimulatedDataEdgeInput(SimulatedDataInputConfig config)
         {
             _config = config;
@@ -38,6 +48,9 @@ namespace StreamInsight.Samples.InputAdapters.DataSimulator
 
         public override void Start()
         {
+            // See var declaration for description
+            _edgeType = EdgeType.Start;
+
             ProduceEvents();
         }
 
@@ -47,19 +60,6 @@ namespace StreamInsight.Samples.InputAdapters.DataSimulator
             EdgeEvent<TPayload> insert = null;
             EnqueueOperationResult result = EnqueueOperationResult.Full;
             Random randGen = new Random();
-
-            // Holders for the start time and paired payload. This is a really
-            // hackey way of assuring that the same payload is passed with each
-            // Start and End event. If you have a better way to tie events and
-            // their pairs, say... by providing a unique ID, then the need for
-            // this goes away.
-            DateTimeOffset startTime = new DateTimeOffset();
-            // This keeps the payload of the last Start edge, so the matching End edge carries the
-            // same object.
-            TPayload payloadObject = default(TPayload);
-
-            // See var declaration for description
-            _edgeType = EdgeType.Start;
 
             // The loop alternates Start and End edges, one per pass, so each pair is EventInterval
             // milliseconds apart. For example, 1000 gives a Start, then its End one second later.
@@ -97,10 +97,10 @@ namespace StreamInsight.Samples.InputAdapters.DataSimulator
                     (insert.Payload as IRandomInit).Init();
 
                     // Save the start time and payload
-                    payloadObject = insert.Payload;
-                    // This must be stored before the toggle, because the End edge reads startTime
-                    // and payloadObject on the next pass.
-                    startTime = insert.StartTime;
+                    _payloadObject = insert.Payload;
+                    // This must be stored before the toggle, because the End edge reads _startTime
+                    // and _payloadObject on the next pass.
+                    _startTime = insert.StartTime;
 
                     // Toggle the insert type
                     _edgeType = EdgeType.End;
@@ -108,13 +108,13 @@ namespace StreamInsight.Samples.InputAdapters.DataSimulator
                 else
                 {
                     // Put our saved start time back..
-                    insert.StartTime = startTime;
+                    insert.StartTime = _startTime;
 
                     // Create their duration
                     insert.EndTime = DateTime.Now;
 
                     // Restore the payload object
-                    insert.Payload = payloadObject;
+                    insert.Payload = _payloadObject;
 
                     // Toggle the insert type
                     _edgeType = EdgeType.Start;
@@ -124,11 +124,12 @@ namespace StreamInsight.Samples.InputAdapters.DataSimulator
                 // Enqueue it to STREAMINSIGHT
                 result = this.Enqueue(ref insert);
 
-                // When the queue is full, the edge is released but _edgeType has already been
-                // toggled. A rejected Start is followed on Resume by an End that uses the saved
-                // values.
+                // When the queue is full, the edge is released and _edgeType is set back to its
+                // kind, so Resume makes that edge again. A rejected End then still closes its
+                // Start with the saved values.
                 if (EnqueueOperationResult.Full == result)
                 {
+                    _edgeType = insert.EdgeType;
                     ReleaseEvent(ref insert);
                     Ready();
                     break;

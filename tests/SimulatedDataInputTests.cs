@@ -33,10 +33,10 @@ namespace DataSimulator.Tests
 
         // Plays the engine's part: creates the adapter through the factory and starts it; Start
         // returns by itself once the queue is full.
-        private static InputAdapterBase Run<TPayload>(EventShape shape)
+        private static InputAdapterBase Run<TPayload>(EventShape shape, int capacity = Capacity)
         {
             InputAdapterBase adapter = new SimulatedDataInputFactory().Create<TPayload>(Config, shape);
-            adapter.QueueCapacity = Capacity;
+            adapter.QueueCapacity = capacity;
             adapter.Start();
             return adapter;
         }
@@ -91,16 +91,19 @@ namespace DataSimulator.Tests
             Assert.All(events, e => Assert.Equal(TimeSpan.FromMilliseconds(Config.EventInterval), e.EndTime - e.StartTime));
         }
 
-        [Fact]
-        public void EdgeEndsCloseTheirStartWithTheSamePayloadAcrossResume()
+        // With an odd capacity the queue is full when an End edge is enqueued.
+        [Theory]
+        [InlineData(Capacity)]
+        [InlineData(Capacity - 1)]
+        public void EdgeEndsCloseTheirStartWithTheSamePayloadAcrossResume(int capacity)
         {
-            InputAdapterBase adapter = Run<RandomPayload>(EventShape.Edge);
+            InputAdapterBase adapter = Run<RandomPayload>(EventShape.Edge, capacity);
             List<object> queued = Drain(adapter);
             adapter.Resume();
             queued.AddRange(Drain(adapter));
 
             var events = queued.Cast<EdgeEvent<RandomPayload>>().ToList();
-            Assert.Equal(2 * Capacity, events.Count);
+            Assert.Equal(2 * capacity, events.Count);
             for (int i = 0; i < events.Count; i += 2)
             {
                 EdgeEvent<RandomPayload> start = events[i], end = events[i + 1];
