@@ -59,7 +59,6 @@ namespace StreamInsight.Samples.InputAdapters.DataSimulator
             // Prepare an insertable event
             EdgeEvent<TPayload> insert = null;
             EnqueueOperationResult result = EnqueueOperationResult.Full;
-            Random randGen = new Random();
 
             // The loop alternates Start and End edges, one per pass, so each pair is EventInterval
             // milliseconds apart. For example, 1000 gives a Start, then its End one second later.

@@ -45,7 +45,6 @@ namespace StreamInsight.Samples.InputAdapters.DataSimulator
             // Enqueue overwrites this value before it is read, so the initial Full never causes an
             // exit.
             EnqueueOperationResult result = EnqueueOperationResult.Full;
-            Random randGen = new Random();
 
             // Runs until the adapter is stopping or the engine queue is full. A full queue ends
             // the loop, and the engine calls Resume to start it again.

@@ -45,7 +45,6 @@ namespace StreamInsight.Samples.InputAdapters.DataSimulator
             // Enqueue overwrites this value before it is read, so the initial Full never causes an
             // exit.
             EnqueueOperationResult result = EnqueueOperationResult.Full;
-            Random randGen = new Random();
 
             while (true)
             {
